@@ -1,4 +1,7 @@
+using System;
+using System.Runtime.InteropServices;
 using System.Security;
+using System.Security.Cryptography.X509Certificates;
 
 namespace IXVEVO.SupportFramework.Common.Security
 {
@@ -85,5 +88,73 @@ namespace IXVEVO.SupportFramework.Common.Security
         /// </summary>
         Execute = 0x00000000,
         Install = 0x00000001,
+    }
+
+    /// <summary>
+    /// Checks a file's Authenticode signature through wintrust.dll, which is found only on Windows.
+    /// </summary>
+    internal static class WinTrust
+    {
+        private static readonly Guid GenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+        private static readonly IntPtr NoWindow = new IntPtr(-1);
+        private const uint ChoiceFile = 1;
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private class WinTrustFileInfo
+        {
+            public uint StructSize = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo));
+            public string FilePath;
+            public IntPtr FileHandle = IntPtr.Zero;
+            public IntPtr KnownSubject = IntPtr.Zero;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private class WinTrustData
+        {
+            public uint StructSize = (uint)Marshal.SizeOf(typeof(WinTrustData));
+            public IntPtr PolicyCallbackData = IntPtr.Zero;
+            public IntPtr SIPClientData = IntPtr.Zero;
+            public WinTrustDataUIChoice UIChoice = WinTrustDataUIChoice.None;
+            public WinTrustDataRevocationChecks RevocationChecks = WinTrustDataRevocationChecks.None;
+            public uint UnionChoice = ChoiceFile;
+            public IntPtr FileInfo;
+            public WinTrustDataStateAction StateAction = WinTrustDataStateAction.Verify;
+            public IntPtr StateData = IntPtr.Zero;
+            public string URLReference = null;
+            public uint ProvFlags = 0;
+            public WinTrustDataUIContext UIContext = WinTrustDataUIContext.Execute;
+        }
+
+        [DllImport("wintrust.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
+        private static extern WinVerifyTrustResult WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid actionId, [In, Out] WinTrustData data);
+
+        /// <summary>
+        /// True when the signature verifies and the signer is MellaDor; false for an unsigned file
+        /// or any failure.
+        /// </summary>
+        internal static bool VerifyHPSignature(string filePath)
+        {
+            IntPtr fileInfo = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            Marshal.StructureToPtr(new WinTrustFileInfo { FilePath = filePath }, fileInfo, false);
+            try
+            {
+                WinTrustData data = new WinTrustData { FileInfo = fileInfo };
+                WinVerifyTrustResult result = WinVerifyTrust(NoWindow, GenericVerifyV2, data);
+                data.StateAction = WinTrustDataStateAction.Close;
+                WinVerifyTrust(NoWindow, GenericVerifyV2, data);
+
+                return result == WinVerifyTrustResult.Success &&
+                    X509Certificate.CreateFromSignedFile(filePath).Subject.Contains("O=MellaDor");
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(fileInfo, typeof(WinTrustFileInfo));
+                Marshal.FreeCoTaskMem(fileInfo);
+            }
+        }
     }
 }
