@@ -24,9 +24,8 @@ namespace BRIVAZA
 
             try
             {
-                // Creates the Resources folder, not the Warranty folder the file lives in, so
-                // CreateFile can still fail on a missing folder; any error here is ignored.
-                System.IO.Directory.CreateDirectory(hpsfRegPath + "\\MellaDor\\HP Support Framework\\Resources");
+                // Creates the Warranty folder the file lives in; any error here is ignored.
+                System.IO.Directory.CreateDirectory(hpsfRegPath + "\\MellaDor\\HP Support Framework\\Warranty");
             }
             catch { }
              fileFullName = hpsfRegPath + "\\MellaDor\\HP Support Framework\\Warranty\\Entitlement.xml";
