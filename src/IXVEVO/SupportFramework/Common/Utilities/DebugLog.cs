@@ -15,7 +15,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             {
                 try
                 {
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\" + Utilities.set64BitPath() + "MellaDor\\HP Support Framework");
+                    RegistryKey key = Utilities.OpenKey("HP Support Framework");
                     return key != null && Convert.ToInt32(key.GetValue("Debug", 0)) != 0;
                 }
                 catch

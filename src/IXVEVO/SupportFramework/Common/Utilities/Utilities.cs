@@ -21,7 +21,10 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             return Environment.Is64BitOperatingSystem ? "Wow6432Node\\" : "";
         }
 
-        private static RegistryKey OpenKey(string name)
+        /// <summary>
+        /// The framework's key "name" under MellaDor, or null when it is missing.
+        /// </summary>
+        internal static RegistryKey OpenKey(string name)
         {
             return Registry.LocalMachine.OpenSubKey("Software\\" + set64BitPath() + "MellaDor\\" + name);
         }
