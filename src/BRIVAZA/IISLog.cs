@@ -50,7 +50,7 @@ namespace BRIVAZA
                     "&Product=" + HttpUtility.UrlEncode(pn) +
                     "&Locale=" + HttpUtility.UrlEncode(locale) +
                     "&Uuid=" + HttpUtility.UrlEncode(UUID) +
-                    "&Parent=" + ParrentProcessName +
+                    "&Parent=" + ParentProcessName +
                     "&HpsaVer=" + HPSAVersion +
                     "&BrivazaVer=" + Application.ProductVersion.ToString() +
                     "&Param=" + Param +
@@ -95,17 +95,17 @@ namespace BRIVAZA
                             DebugLog.LogDebugMessage("HPSFReport.exe doesn't support offline engine.");
                         }
 
-                        AsynPingWebServer(LOG_URL + param);
+                        AsyncPingWebServer(LOG_URL + param);
                     }
                 }
                 else
                 {
-                    AsynPingWebServer(LOG_URL + param);
+                    AsyncPingWebServer(LOG_URL + param);
                 }
             }
             catch (Exception ex)
             {
-                AsynPingWebServer(LOG_URL + param);
+                AsyncPingWebServer(LOG_URL + param);
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("PostIISLog exception: " + ex.Message);
@@ -141,7 +141,7 @@ namespace BRIVAZA
             }
         }
 
-        public static string ParrentProcessName
+        public static string ParentProcessName
         {
             get
             {
@@ -192,7 +192,7 @@ namespace BRIVAZA
 
         }
 
-        private static void AsynPingWebServer(string url)
+        private static void AsyncPingWebServer(string url)
         {
             // Fire-and-forget: the response is never read or closed, and no errors are reported.
             WebRequest.Create(url).BeginGetResponse(null, null);
