@@ -20,15 +20,15 @@ namespace BRIVAZA
 
         static EntitlementXml()
         {
-            string hpsfRegPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
             try
             {
                 // Creates the Warranty folder the file lives in; any error here is ignored.
-                System.IO.Directory.CreateDirectory(hpsfRegPath + "\\MellaDor\\HP Support Framework\\Warranty");
+                System.IO.Directory.CreateDirectory(localAppDataPath + "\\MellaDor\\HP Support Framework\\Warranty");
             }
             catch { }
-             fileFullName = hpsfRegPath + "\\MellaDor\\HP Support Framework\\Warranty\\Entitlement.xml";
+             fileFullName = localAppDataPath + "\\MellaDor\\HP Support Framework\\Warranty\\Entitlement.xml";
             
         }
 
@@ -39,10 +39,10 @@ namespace BRIVAZA
         internal void AddFileSecurity(string fileFullName)
         {
             FileInfo myFile = new FileInfo(fileFullName);
-            SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+            SecurityIdentifier users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
 
             FileSecurity fSecurity = myFile.GetAccessControl();
-            fSecurity.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.FullControl, AccessControlType.Allow));
+            fSecurity.AddAccessRule(new FileSystemAccessRule(users, FileSystemRights.FullControl, AccessControlType.Allow));
             myFile.SetAccessControl(fSecurity);
         }
 
