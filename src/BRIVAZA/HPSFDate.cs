@@ -126,19 +126,19 @@ namespace BRIVAZA
         {
             try
             {
-                object[] obj_Read = { extractMountFolder(this.fileLocation) };
+                object[] readMountArgs = { extractMountFolder(this.fileLocation) };
                 String text = String.Empty;
                 if (Utilities.isHPSA6)
                 {
-                    text = DynamicInvoke.Invoke(Utilities.HPSupportFrameworkServiceManagerDll_6, Utilities.ServiceInterfaceClass_6, "readMount", obj_Read, null, true, false).ToString();
+                    text = DynamicInvoke.Invoke(Utilities.HPSupportFrameworkServiceManagerDll_6, Utilities.ServiceInterfaceClass_6, "readMount", readMountArgs, null, true, false).ToString();
                 }
                 else if (Utilities.isHPSA7)
                 {
-                    text = DynamicInvoke.Invoke(Utilities.HPSupportFrameworkServiceManagerDll, Utilities.ServiceInterfaceClass, "readMount", obj_Read, null, true, true).ToString();
+                    text = DynamicInvoke.Invoke(Utilities.HPSupportFrameworkServiceManagerDll, Utilities.ServiceInterfaceClass, "readMount", readMountArgs, null, true, true).ToString();
                 }
                 else
                 {
-                    text = DynamicInvoke.Invoke(Utilities.HPSupportFrameworkServiceManagerDll, Utilities.ServiceInterfaceClass, "readMount", obj_Read, Utilities.ServiceInstance, true, false).ToString();
+                    text = DynamicInvoke.Invoke(Utilities.HPSupportFrameworkServiceManagerDll, Utilities.ServiceInterfaceClass, "readMount", readMountArgs, Utilities.ServiceInstance, true, false).ToString();
                 }
 
                 // Any failure is only logged and leaves dateValue unchanged.
@@ -291,16 +291,16 @@ namespace BRIVAZA
         {
 
             string mountString = Path.GetPathRoot(Environment.SystemDirectory);
-            ManagementObjectSearcher v_searcher = new ManagementObjectSearcher("Select * from Win32_Volume");
-            ManagementObjectCollection v_collection = v_searcher.Get();
-            PropertyDataCollection v_properties;
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Volume");
+            ManagementObjectCollection collection = searcher.Get();
+            PropertyDataCollection properties;
             string label = null;
             string driveLetter = null;
-            foreach (ManagementObject p_info in v_collection)
+            foreach (ManagementObject volume in collection)
             {
-                v_properties = p_info.Properties;
-                label = (v_properties["Label"].Value == null ? null : v_properties["Label"].Value.ToString());
-                driveLetter = (v_properties["DriveLetter"].Value == null ? null : v_properties["DriveLetter"].Value.ToString() + "\\");
+                properties = volume.Properties;
+                label = (properties["Label"].Value == null ? null : properties["Label"].Value.ToString());
+                driveLetter = (properties["DriveLetter"].Value == null ? null : properties["DriveLetter"].Value.ToString() + "\\");
                 if (label != null && label.Equals(volLabel, StringComparison.CurrentCultureIgnoreCase))
                 {
                     if (driveLetter != null)

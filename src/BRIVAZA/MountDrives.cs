@@ -48,9 +48,9 @@ namespace BRIVAZA
 
             // If several volumes match, the last one wins; if none match, RecVol stays null and
             // every operation then does nothing.
-            foreach (ManagementObject volumes in collection)
+            foreach (ManagementObject volume in collection)
             {
-                properties = volumes.Properties;
+                properties = volume.Properties;
                 label = (properties["Label"].Value == null ? null : properties["Label"].Value.ToString());
 
                 //recovery volume should not have a drive letter, otherwise it may be accessed by user
@@ -58,7 +58,7 @@ namespace BRIVAZA
                     label != null &&
                     label.Equals(mountFolder, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    RecVol = volumes;
+                    RecVol = volume;
 
                 }
             }
