@@ -228,7 +228,7 @@ namespace BRIVAZA
 
 
                 // Dates after the current moment are rejected.
-                if (checkDate.CompareTo(Convert.ToDateTime(DateTime.Now, new CultureInfo("en-US"))) == 1)
+                if (checkDate.CompareTo(DateTime.Now) == 1)
                 {
                     return false;
                 }
@@ -265,7 +265,7 @@ namespace BRIVAZA
         {
             //check if our date is 1/1/0001 or 1/1/2000.
             //If it is, then it's invalid.
-            if ((this.dateValue.CompareTo(new DateTime(1, 1, 1, normDate.Calendar)) == 0) || (this.dateValue.CompareTo(new DateTime(2000, 1, 1, normDate.Calendar)) == 0))
+            if ((this.dateValue.CompareTo(DateTime.MinValue) == 0) || (this.dateValue.CompareTo(new DateTime(2000, 1, 1, normDate.Calendar)) == 0))
             {
                 return false;
             }
@@ -336,14 +336,11 @@ namespace BRIVAZA
         /// </summary>
         public static string weeksToDate(int year, int weeks)
         {
-            int days = weeks * 7;
             DateTime date = new DateTime(year, 1, 1, normDate.Calendar);
-            date = date.AddDays(Convert.ToDouble(days));
+            date = date.AddDays(weeks * 7);
             date = date.AddDays(convertDay(date.DayOfWeek.ToString()));
 
-            HPSFDate hpsfDate = new HPSFDate(date);
-
-            return hpsfDate.ToString();
+            return new HPSFDate(date).ToString();
         }
 
         public void addDays(int days)

@@ -52,7 +52,7 @@ namespace BRIVAZA
                     "&Uuid=" + HttpUtility.UrlEncode(UUID) +
                     "&Parent=" + ParentProcessName +
                     "&HpsaVer=" + HPSAVersion +
-                    "&BrivazaVer=" + Application.ProductVersion.ToString() +
+                    "&BrivazaVer=" + Application.ProductVersion +
                     "&Param=" + Param +
                     "&Hpews=" + Utilities.GetWarrantyDateString(WarrantyCategory.HPEWS_Status, SN) +
                     "&LastCheck=" + Utilities.GetWarrantyDateString(WarrantyCategory.LastCheck, SN) +
@@ -173,7 +173,6 @@ namespace BRIVAZA
         {
             get
             {
-                string uuid = "";
                 try
                 {
                     RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\" + Utilities.set64BitPath() + "MellaDor\\System Properties");
@@ -187,7 +186,7 @@ namespace BRIVAZA
                 {
                 }
 
-                return uuid;
+                return "";
             }
 
         }
