@@ -45,7 +45,8 @@ namespace BRIVAZA
                     SN = "";
                 }
 
-                // Only the first four values are URL-encoded; the rest are added as they are.
+                // Serial, Product, Locale, Uuid, MsgCodes and errorDesc are URL-encoded; the rest are
+                // added as they are.
                 param = "?Serial=" + HttpUtility.UrlEncode(sn) +
                     "&Product=" + HttpUtility.UrlEncode(pn) +
                     "&Locale=" + HttpUtility.UrlEncode(locale) +
@@ -61,10 +62,10 @@ namespace BRIVAZA
                     "&CED=" + Utilities.GetWarrantyDateString(WarrantyCategory.CED, SN) +
                     "&WsdCheck=" + Utilities.GetWarrantyDateString(WarrantyCategory.WSD_Check, SN) +
                     "&Src=" + Utilities.GetWarrantyDateString(WarrantyCategory.WSD_Source, SN) +
-                    "&MsgCodes=" + msgCodes +
+                    "&MsgCodes=" + HttpUtility.UrlEncode(msgCodes) +
                     "&Time=" + time +
                     "&Skip=" + skip +
-                    "&errorDesc=" + errorDesc +
+                    "&errorDesc=" + HttpUtility.UrlEncode(errorDesc) +
                     "&Date=" + CurrentDateTime +
                     "&end";
             }
