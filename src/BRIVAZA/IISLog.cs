@@ -131,7 +131,10 @@ namespace BRIVAZA
                 try
                 {
                     // Any failure, such as a missing key, gives "".
-                    return (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + Utilities.set64BitPath() + "MellaDor\\HPActiveSupport").GetValue("Version", "0.0.0.0");
+                    using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + Utilities.set64BitPath() + "MellaDor\\HPActiveSupport"))
+                    {
+                        return (string)key.GetValue("Version", "0.0.0.0");
+                    }
 
                 }
                 catch
@@ -176,10 +179,12 @@ namespace BRIVAZA
             {
                 try
                 {
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\" + Utilities.set64BitPath() + "MellaDor\\System Properties");
-                    if (key != null)
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\" + Utilities.set64BitPath() + "MellaDor\\System Properties"))
                     {
-                        return (string)key.GetValue("UUID", "");
+                        if (key != null)
+                        {
+                            return (string)key.GetValue("UUID", "");
+                        }
                     }
                     return String.Empty;
                 }
@@ -194,8 +199,18 @@ namespace BRIVAZA
 
         private static void AsyncPingWebServer(string url)
         {
-            // Fire-and-forget: the response is never read or closed, and no errors are reported.
-            WebRequest.Create(url).BeginGetResponse(null, null);
+            // Fire-and-forget: the response is closed unread when it comes, and no errors are reported.
+            WebRequest request = WebRequest.Create(url);
+            request.BeginGetResponse(result =>
+            {
+                try
+                {
+                    request.EndGetResponse(result).Close();
+                }
+                catch
+                {
+                }
+            }, null);
 
             if (DebugLog.IsDebug)
             {
