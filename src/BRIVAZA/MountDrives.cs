@@ -161,9 +161,9 @@ namespace BRIVAZA
         private Boolean UnmountRecoveryVolume(String mountPoint)
         {
             bool flag = MountDrives.DeleteVolumeMountPoint(mountPoint.EndsWith("\\") ? mountPoint : mountPoint + "\\");
-            // Runs even when the unmount fails; deleting the folder then throws, because the
-            // folder is still a mount point.
-            System.IO.Directory.Delete(mountPoint);
+            // The folder is removed only once it is no longer a mount point.
+            if (flag)
+                System.IO.Directory.Delete(mountPoint);
             return flag;
         }
     }
