@@ -291,11 +291,11 @@ namespace BRIVAZA
         {
 
             string mountString = Path.GetPathRoot(Environment.SystemDirectory);
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Volume");
-            ManagementObjectCollection collection = searcher.Get();
             PropertyDataCollection properties;
             string label = null;
             string driveLetter = null;
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Volume"))
+            using (ManagementObjectCollection collection = searcher.Get())
             foreach (ManagementObject volume in collection)
             {
                 properties = volume.Properties;
