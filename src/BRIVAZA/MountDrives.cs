@@ -41,13 +41,13 @@ namespace BRIVAZA
         public MountDrives(String mountFolder)
         {
             RECVOLPATH = mountFolder + "_mountBRIVAZA\\";
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Volume");
-            ManagementObjectCollection collection = searcher.Get();
             PropertyDataCollection properties;
             String label = null;
 
             // If several volumes match, the last one wins; if none match, RecVol stays null and
             // every operation then does nothing.
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Volume"))
+            using (ManagementObjectCollection collection = searcher.Get())
             foreach (ManagementObject volume in collection)
             {
                 properties = volume.Properties;
